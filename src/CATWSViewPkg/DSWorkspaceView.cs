@@ -33,6 +33,7 @@ using QuavaNex.VisualStudio.CATWSViewPkg.Windows;
 using QuavaNex.VisualStudio.Common.Application.Services;
 using IServiceContainer = System.ComponentModel.Design.IServiceContainer;
 using ServiceContainer = System.ComponentModel.Design.ServiceContainer;
+using Process = System.Diagnostics.Process;
 using QuavaNex.VisualStudio.CATWSViewPkg.Properties;
 
 namespace QuavaNex.VisualStudio.CATWSViewPkg
@@ -1244,151 +1245,151 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
                 // Add our command handlers for menu (commands must exist in the .vsct file)
                 if (this.GetService(typeof(IMenuCommandService)) is OleMenuCommandService mcs)
                 {
-                    CommandID menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIDList.cmdidWorkspace);
+                    CommandID menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIdList.CmdidWsView);
                     MenuCommand menuItem = new MenuCommand(ShowToolWindow, menuCommandID);
                     mcs.AddCommand(menuItem);
 
-                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIDList.cmdidShowTasks);
+                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIdList.CmdidWsViewTasks);
                     menuItem = new MenuCommand(Exec_ShowTasks, menuCommandID);
                     mcs.AddCommand(menuItem);
 
-                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIDList.cmdidShowComponents);
+                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIdList.CmdidWsComponentList);
                     menuItem = new MenuCommand(Exec_ShowComponents, menuCommandID);
                     mcs.AddCommand(menuItem);
 
 
-                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIDList.cmdidGoToDecl);
+                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIdList.CommandIdGoToDecl);
                     menuItem = new MenuCommand(Exec_GoToDecl, menuCommandID);
                     mcs.AddCommand(menuItem);
 
 
-                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIDList.cmdidSwapDeclImpl);
+                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIdList.CommandIdSwapDeclImpl);
                     menuItem = new MenuCommand(Exec_SwapDeclImpl, menuCommandID);
                     mcs.AddCommand(menuItem);
 
-                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIDList.cmdidAddComments);
+                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIdList.CommandIdAddComment);
                     menuItem = new MenuCommand(Exec_AddComments, menuCommandID);
                     mcs.AddCommand(menuItem);
 
                     menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet,
-                                              (int)PkgCmdIDList.cmdidGoToNext);
+                                              (int)PkgCmdIdList.CommandIdNextMethod);
                     menuItem = new MenuCommand(Exec_GoToNext, menuCommandID);
                     mcs.AddCommand(menuItem);
 
                     menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet,
-                                              (int)PkgCmdIDList.cmdidGoToPrev);
+                                              (int)PkgCmdIdList.CommandIdPrevMethod);
                     menuItem = new MenuCommand(Exec_GoToPrev, menuCommandID);
                     mcs.AddCommand(menuItem);
 
-                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIDList.cmdidCtxtHelpViewer);
+                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIdList.CommandIdCNextHelpViewer);
                     menuItem = new MenuCommand(Exec_CtxtHelpViewer, menuCommandID);
                     mcs.AddCommand(menuItem);
 
-                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIDList.cmdidCNextObjBrowser);
+                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIdList.CommandIdCNextObjBrowser);
                     menuItem = new MenuCommand(Exec_CNextObjBrowser, menuCommandID);
                     mcs.AddCommand(menuItem);
 
-                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIDList.cmdidIdeation);
+                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIdList.CommandIdIdeation);
                     menuItem = new MenuCommand(Exec_Ideation, menuCommandID);
                     mcs.AddCommand(menuItem);
 
-                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIDList.cmdidNewWS);
+                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIdList.CmdidWsViewNewWs);
                     menuItem = new MenuCommand(Exec_NewWS, menuCommandID);
                     mcs.AddCommand(menuItem);
 
-                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIDList.cmdidOpenWS);
+                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIdList.CmdidWsViewOpenWs);
                     menuItem = new MenuCommand(Exec_OpenWS, menuCommandID);
                     mcs.AddCommand(menuItem);
 
-                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIDList.cmdidRefresh);
+                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIdList.CmdidWsViewRefresh);
                     menuItem = new MenuCommand(Exec_RefreshView, menuCommandID);
                     mcs.AddCommand(menuItem);
 
-                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIDList.cmdidExplore);
+                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIdList.CmdidWsViewExplore);
                     menuItem = new MenuCommand(Exec_Explore, menuCommandID);
                     mcs.AddCommand(menuItem);
 
-                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIDList.cmdidRTWnd);
+                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIdList.CmdidWsViewRtWnd);
                     menuItem = new MenuCommand(Exec_RTWnd, menuCommandID);
                     mcs.AddCommand(menuItem);
 
-                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIDList.cmdidBTWnd);
+                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIdList.CmdidWsViewBtWnd);
                     menuItem = new MenuCommand(Exec_BTWnd, menuCommandID);
                     mcs.AddCommand(menuItem);
 
-                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIDList.cmdidEnvironment);
+                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIdList.CommandIdEnvVariables);
                     menuItem = new MenuCommand(Exec_EnvironmentCmd, menuCommandID);
                     mcs.AddCommand(menuItem);
 
-                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIDList.cmdidImportSettings);
+                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIdList.commandIdImportSettings);
                     menuItem = new MenuCommand(Exec_ImportSettingsCmd, menuCommandID);
                     mcs.AddCommand(menuItem);
 
-                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIDList.cmdidMkMkAll2);
+                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIdList.CommandIdMkMkAllWs);
                     menuItem = new MenuCommand(Exec_icmdMkMkAll2, menuCommandID);
                     mcs.AddCommand(menuItem);
 
-                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIDList.cmdidMkMkPanel2);
+                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIdList.CommandIdMkMkPanelWs);
                     menuItem = new MenuCommand(Exec_icmdMkMkPanel2, menuCommandID);
                     mcs.AddCommand(menuItem);
 
-                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIDList.cmdidMkLinkAllWS);
+                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIdList.CommandIdMkLnkAllWs);
                     menuItem = new MenuCommand(Exec_icmdMkLinkAllWS, menuCommandID);
                     mcs.AddCommand(menuItem);
 
-                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIDList.cmdidMkClean);
+                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIdList.CommandIdMkRemoveDo);
                     menuItem = new MenuCommand(Exec_icmdMkClean, menuCommandID);
                     mcs.AddCommand(menuItem);
 
-                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIDList.cmdidMkCI);
+                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIdList.CommandIdmkCi);
                     menuItem = new MenuCommand(Exec_icmdMkCI, menuCommandID);
                     mcs.AddCommand(menuItem);
 
-                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIDList.cmdidMkMkAll3);
+                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIdList.CommandIdMkMkAllMod);
                     menuItem = new MenuCommand(Exec_icmdMkMkAll3, menuCommandID);
                     mcs.AddCommand(menuItem);
 
-                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIDList.cmdidMkMkPanel3);
+                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIdList.CommandIdMkMkPanelMod);
                     menuItem = new MenuCommand(Exec_icmdMkMkPanel3, menuCommandID);
                     mcs.AddCommand(menuItem);
 
-                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIDList.cmdidMkLnkAll3);
+                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIdList.CommandIdMkLnkAllMod);
                     menuItem = new MenuCommand(Exec_icmdMkLnkAll3, menuCommandID);
                     mcs.AddCommand(menuItem);
 
-                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIDList.cmdidCheckSource);
+                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIdList.CommandIdCheckSource);
                     menuItem = new MenuCommand(Exec_icmdCheckSource, menuCommandID);
                     mcs.AddCommand(menuItem);
 
-                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIDList.cmdidCheckArchiCmd);
+                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIdList.CommandIdCheckArchi);
                     menuItem = new MenuCommand(Exec_CheckArchiCmd, menuCommandID);
                     mcs.AddCommand(menuItem);
 
-                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIDList.cmdidWebArchiDMUCmd);
+                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIdList.CommandIdWebArchiDMU);
                     menuItem = new MenuCommand(Exec_WebArchiDMUCmd, menuCommandID);
                     mcs.AddCommand(menuItem);
 
-                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIDList.cmdidCrossRefV2Cmd);
+                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIdList.CommandIdxRefV2);
                     menuItem = new MenuCommand(Exec_CrossRefV2Cmd, menuCommandID);
                     mcs.AddCommand(menuItem);
 
-                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIDList.cmdidImplHdrToggle);
+                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIdList.CommandIDctrlshiftf);
                     menuItem = new MenuCommand(Exec_ctrlshiftf, menuCommandID);
                     mcs.AddCommand(menuItem);
 
-                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIDList.cmdidIncludeClass);
+                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIdList.CommandIdIncludeClass);
                     menuItem = new MenuCommand(Exec_IncludeClass, menuCommandID);
                     mcs.AddCommand(menuItem);
 
-                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIDList.cmdidAddClass);
+                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIdList.CommandIdAddClass);
                     menuItem = new MenuCommand(Exec_AddClass, menuCommandID);
                     mcs.AddCommand(menuItem);
 
-                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIDList.cmdidQuickReview);
+                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIdList.CommandIdQuickReview);
                     menuItem = new MenuCommand(Exec_QuickReview, menuCommandID);
                     mcs.AddCommand(menuItem);
 
-                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIDList.cmdidFullReview);
+                    menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIdList.CommandIdFullReview);
                     menuItem = new MenuCommand(Exec_FullReview, menuCommandID);
                     mcs.AddCommand(menuItem);
 
@@ -1396,19 +1397,19 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
                     // hides them otherwise.
                     if (CatLicenseManager.IsInternal())
                     {
-                        menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIDList.cmdidSet3DExpPltf);
+                        menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIdList.CommandIDSet3DExpPltf);
                         menuItem = new MenuCommand(Exec_Set3DExpPltf, menuCommandID);
                         mcs.AddCommand(menuItem);
 
-                        menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIDList.cmdidStartPrevDev);
+                        menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIdList.CommandIDStartPrevDev);
                         menuItem = new MenuCommand(Exec_StartPrevDev, menuCommandID);
                         mcs.AddCommand(menuItem);
 
-                        menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIDList.cmdidStopPrevServ);
+                        menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIdList.CommandIDStopPrevServ);
                         menuItem = new MenuCommand(Exec_StopPrevServ, menuCommandID);
                         mcs.AddCommand(menuItem);
 
-                        menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIDList.cmdidRun3DExpPltfrm);
+                        menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIdList.CommandIDRun3DExp);
                         menuItem = new MenuCommand(Exec_Run3DExpPltfrm, menuCommandID);
                         mcs.AddCommand(menuItem);
                     }
@@ -1536,12 +1537,12 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
             switch (prgCmds[0].cmdID)
             {
                     // Require active doc
-                case (int)PkgCmdIDList.cmdidGoToDecl:
-                case (int)PkgCmdIDList.cmdidSwapDeclImpl:
-                case (int)PkgCmdIDList.cmdidAddComments:
-                case (int)PkgCmdIDList.cmdidImplHdrToggle:
-                case (int)PkgCmdIDList.cmdidIncludeClass:
-                case (int)PkgCmdIDList.cmdidAddClass:
+                case (int)PkgCmdIdList.CommandIdGoToDecl:
+                case (int)PkgCmdIdList.CommandIdSwapDeclImpl:
+                case (int)PkgCmdIdList.CommandIdAddComment:
+                case (int)PkgCmdIdList.CommandIDctrlshiftf:
+                case (int)PkgCmdIdList.CommandIdIncludeClass:
+                case (int)PkgCmdIdList.CommandIdAddClass:
                     {
                         var dte2 = (DTE2)CatToolServices.Instance.ServiceProvider.GetService(typeof(DTE));
                         if (dte2 != null)
@@ -1558,8 +1559,8 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
                         prgCmds[0].cmdf |= (uint)OLECMDF.OLECMDF_INVISIBLE;
                         break;
                     }
-                case (int)PkgCmdIDList.cmdidFullReview:
-                case (int)PkgCmdIDList.cmdidQuickReview:
+                case (int)PkgCmdIdList.CommandIdFullReview:
+                case (int)PkgCmdIdList.CommandIdQuickReview:
                     {
                         if (!CatLicenseManager.IsInternal())
                         {
@@ -1582,7 +1583,7 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
                         prgCmds[0].cmdf |= (uint)OLECMDF.OLECMDF_INVISIBLE;
                         break;
                     }
-                case (int)PkgCmdIDList.cmdidRTWnd:
+                case (int)PkgCmdIdList.CmdidWsViewRtWnd:
                     {
                         // The runtime-window command also needs a CATICPath environment variable
                         // and runtime support not switched off, on top of a loaded workspace tree.
@@ -1595,18 +1596,18 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
                         prgCmds[0].cmdf |= (uint)OLECMDF.OLECMDF_ENABLED;
                         break;
                     }
-                case (int)PkgCmdIDList.cmdidExplore:
-                case (int)PkgCmdIDList.cmdidBTWnd:
-                case (int)PkgCmdIDList.cmdidRefresh:
-                case (int)PkgCmdIDList.cmdidShowComponents:
-                case (int)PkgCmdIDList.cmdidCtxtHelpViewer:
-                case (int)PkgCmdIDList.cmdidCNextObjBrowser:
-                case (int)PkgCmdIDList.cmdidMkCI:
-                case (int)PkgCmdIDList.cmdidMkMkAll2:
-                case (int)PkgCmdIDList.cmdidMkMkPanel2:
-                case (int)PkgCmdIDList.cmdidMkLinkAllWS:
-                case (int)PkgCmdIDList.cmdidMkClean:
-                case (int)PkgCmdIDList.cmdidImportSettings:
+                case (int)PkgCmdIdList.CmdidWsViewExplore:
+                case (int)PkgCmdIdList.CmdidWsViewBtWnd:
+                case (int)PkgCmdIdList.CmdidWsViewRefresh:
+                case (int)PkgCmdIdList.CmdidWsComponentList:
+                case (int)PkgCmdIdList.CommandIdCNextHelpViewer:
+                case (int)PkgCmdIdList.CommandIdCNextObjBrowser:
+                case (int)PkgCmdIdList.CommandIdmkCi:
+                case (int)PkgCmdIdList.CommandIdMkMkAllWs:
+                case (int)PkgCmdIdList.CommandIdMkMkPanelWs:
+                case (int)PkgCmdIdList.CommandIdMkLnkAllWs:
+                case (int)PkgCmdIdList.CommandIdMkRemoveDo:
+                case (int)PkgCmdIdList.commandIdImportSettings:
                     {
                         if (null == _myController) break;
                         if ((null == _myController._WSTreeView) || _myController._WSTreeView.Nodes.Count == 0)
@@ -1614,19 +1615,19 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
                         prgCmds[0].cmdf |= (uint)OLECMDF.OLECMDF_ENABLED;
                         break;
                     }
-                case (int)PkgCmdIDList.cmdidWorkspace:
-                case (int)PkgCmdIDList.cmdidNewWS:
+                case (int)PkgCmdIdList.CmdidWsView:
+                case (int)PkgCmdIdList.CmdidWsViewNewWs:
                     {
                         prgCmds[0].cmdf |= (uint)OLECMDF.OLECMDF_ENABLED;
                         break;
                     }
-                case (int)PkgCmdIDList.cmdidOpenWS:
+                case (int)PkgCmdIdList.CmdidWsViewOpenWs:
                     {
                         prgCmds[0].cmdf |= (uint)OLECMDF.OLECMDF_ENABLED;
                         break;
                     }
-                case (int)PkgCmdIDList.cmdidGoToNext:
-                case (int)PkgCmdIDList.cmdidGoToPrev:
+                case (int)PkgCmdIdList.CommandIdNextMethod:
+                case (int)PkgCmdIdList.CommandIdPrevMethod:
                     {
                         // When the "tvq" environment value is set, next and previous method are
                         // hidden but keep the SUPPORTED flag only, so they are not enabled either.
@@ -1635,7 +1636,7 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
 
                         break;
                     }
-                case (int)PkgCmdIDList.cmdidIdeation:
+                case (int)PkgCmdIdList.CommandIdIdeation:
                     {
                         if (CatLicenseManager.IsInternal())
                             prgCmds[0].cmdf |= (uint)OLECMDF.OLECMDF_ENABLED;
@@ -1643,10 +1644,10 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
                             prgCmds[0].cmdf |= (uint)OLECMDF.OLECMDF_INVISIBLE;
                         break;
                     }
-                case (int)PkgCmdIDList.cmdidMkMkAll3:
-                case (int)PkgCmdIDList.cmdidMkMkPanel3:
-                case (int)PkgCmdIDList.cmdidMkLnkAll3:
-                case (int)PkgCmdIDList.cmdidCheckSource:
+                case (int)PkgCmdIdList.CommandIdMkMkAllMod:
+                case (int)PkgCmdIdList.CommandIdMkMkPanelMod:
+                case (int)PkgCmdIdList.CommandIdMkLnkAllMod:
+                case (int)PkgCmdIdList.CommandIdCheckSource:
                     {
                         if (null == _myController) break;
                         if ((null == _myController._WSTreeView) || _myController._WSTreeView.Nodes.Count == 0)
@@ -1673,10 +1674,10 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
                         }
                         break;
                     }
-                case (int)PkgCmdIDList.cmdidWebArchiDMUCmd:
-                case (int)PkgCmdIDList.cmdidCheckArchiCmd:
-                case (int)PkgCmdIDList.cmdidCrossRefV2Cmd:
-                case (int)PkgCmdIDList.cmdidStartCws:
+                case (int)PkgCmdIdList.CommandIdWebArchiDMU:
+                case (int)PkgCmdIdList.CommandIdCheckArchi:
+                case (int)PkgCmdIdList.CommandIdxRefV2:
+                case (int)PkgCmdIdList.CommandIdCtd:
                     {
                         if (!CatLicenseManager.IsInternal())
                         {
@@ -1689,10 +1690,10 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
                         prgCmds[0].cmdf |= (uint)OLECMDF.OLECMDF_ENABLED;
                         break;
                     }
-                case (int)PkgCmdIDList.cmdidSet3DExpPltf:
-                case (int)PkgCmdIDList.cmdidStartPrevDev:
-                case (int)PkgCmdIDList.cmdidStopPrevServ:
-                case (int)PkgCmdIDList.cmdidRun3DExpPltfrm:
+                case (int)PkgCmdIdList.CommandIDSet3DExpPltf:
+                case (int)PkgCmdIdList.CommandIDStartPrevDev:
+                case (int)PkgCmdIdList.CommandIDStopPrevServ:
+                case (int)PkgCmdIdList.CommandIDRun3DExp:
                     {
                         if (!CatLicenseManager.IsInternal())
                         {

@@ -93,6 +93,14 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
       }
     }
 
+    /// <summary>
+    /// Reloads the fields from the settings each time the page is activated.
+    /// </summary>
+    public void OnActivate()
+    {
+      this.UserControl_Loaded(this, null);
+    }
+
     public bool IsValid()
     {
       return this.ValidateTckInitPath() && ValidateCompanyName();
