@@ -174,7 +174,7 @@ namespace QuavaNex.VisualStudio.CATWSViewBase
         private static void OpenFolder(string folder)
         {
             if (Directory.Exists(folder))
-                System.Diagnostics.Process.Start(new ProcessStartInfo(folder) { UseShellExecute = true });
+                System.Diagnostics.Process.Start("explorer.exe", "\"" + folder + "\"");
             else
                 new MessageService().Show("Folder not found: " + folder, "Workspace Explorer");
         }
