@@ -159,6 +159,7 @@ namespace QuavaNex.VisualStudio.CATWSViewBase
                         node.Nodes.Add(Path.GetFileName(module)).Tag = module;
                 }
                 root.ExpandAll();
+                _WSTreeView.SelectedNode = root;
             }
             _WSTreeView.EndUpdate();
         }

@@ -1633,6 +1633,8 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
                         // hidden but keep the SUPPORTED flag only, so they are not enabled either.
                         if (!string.IsNullOrEmpty(CatToolServices.Instance.GetEnvValue("tvq")))
                             prgCmds[0].cmdf |= (uint)OLECMDF.OLECMDF_INVISIBLE;
+                        else
+                            prgCmds[0].cmdf |= (uint)OLECMDF.OLECMDF_ENABLED;
 
                         break;
                     }

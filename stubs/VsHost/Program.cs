@@ -7,7 +7,7 @@
 //
 // VsHost.exe [--install DIR] [--solution S.sln] [--doc FILE[:LINE[:COLUMN]]] [--explorer-active]
 //            [--select PROJECT/ITEM] [--release NAME] COMMAND...
-// COMMAND: a PkgCmdIdList name, SetAsStartPage (the priority command 0x44C) or EndZombie.
+// COMMAND: a PkgCmdIdList name (or a hexadecimal id), SetAsStartPage (the priority command 0x44C) or EndZombie.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -450,7 +450,7 @@ namespace VsHost
                     else
                     {
                         var group = new Guid("4b33fdc4-8408-421c-b507-a8e70515cd45");
-                        var status = new[] { new OLECMD { cmdID = ids[command] } };
+                        var status = new[] { new OLECMD { cmdID = command.StartsWith("0x", StringComparison.Ordinal) ? Convert.ToUInt32(command, 16) : ids[command] } };
                         target.QueryStatus(ref group, 1, status, IntPtr.Zero);
                         var flags = (OLECMDF)status[0].cmdf;
                         Console.WriteLine("[QueryStatus] {0}: {1}", command, flags);
