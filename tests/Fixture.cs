@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using QuavaNex.VisualStudio.CATWSViewBase;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -71,6 +72,16 @@ namespace QuavaNex.VisualStudio.Tests
         public string Explorer(string commands, string answers = "", string doc = null, string environment = null)
         {
             return Host("--solution \"" + Solution + "\"" + (doc == null ? "" : " --doc \"" + doc + "\"") + " CmdidWsView " + commands, answers, environment);
+        }
+
+        /// <summary>Starts the toolkit's preview server stand-in and waits until it answers.</summary>
+        public Process StartPreviewServer()
+        {
+            var tool = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "stubs", "tck", "intel_a", "code", "command", "mkwebpreview"));
+            var server = Process.Start(new ProcessStartInfo(tool, "-port 8765") { UseShellExecute = false, WorkingDirectory = Root });
+            for (var i = 0; i < 100 && !MWebEngine.PreviewServerAlreadyStarted(); i++)
+                System.Threading.Thread.Sleep(100);
+            return server;
         }
 
         public static string Ran(string command) => "[Exec] " + command + " -> 0";

@@ -16,7 +16,9 @@ namespace QuavaNex.VisualStudio.Tests
         public void WorkspaceExplorerShowsTheWorkspace()
         {
             var output = _ws.Explorer("");
-            Assert.Contains("[Frame] Show Workspace Explorer", output);
+            var name = "[Window Workspace Explorer] " + Path.GetFileName(_ws.Root);
+            Assert.Equal(new[] { name, name + " > FwA", name + " > FwA > ModA.m", name + " > FwB", name + " > FwB > ModB.m", name + " > FwB > ModC.m" },
+                output.Split('\n').Where(l => l.StartsWith("[Window")));
             Assert.Contains("[Properties] " + _ws.Root, output);
         }
 
@@ -30,8 +32,9 @@ namespace QuavaNex.VisualStudio.Tests
         public void ComponentListIsShown()
         {
             var output = _ws.Explorer("CmdidWsComponentList");
-            Assert.Contains(Workspace.Ran("CmdidWsComponentList"), output);
             Assert.Contains("[Frame] Show Components", output);
+            Assert.Equal(new[] { "FwA", "FwA/ModA.m", "FwB", "FwB/ModB.m", "FwB/ModC.m" },
+                output.Split('\n').Where(l => l.StartsWith("[Window Components] ")).Select(l => l.Substring(20)));
         }
 
         [Fact]
@@ -115,7 +118,7 @@ namespace QuavaNex.VisualStudio.Tests
         {
             var other = new Workspace();
             var output = _ws.Explorer("CmdidWsViewOpenWs", other.Root + "\n");
-            Assert.Contains("[Properties] " + other.Root, output);
+            Assert.Contains("[Window Workspace Explorer] " + Path.GetFileName(other.Root) + " > FwB > ModC.m", output);
             Assert.Equal(other.Root, File.ReadAllLines(Path.Combine(_ws.Home, ".config", "QuavaNex", "WsMRU.txt"))[0]);
         }
 

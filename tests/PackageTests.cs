@@ -25,6 +25,48 @@ namespace QuavaNex.VisualStudio.Tests
         }
 
         [Fact]
+        public void InitializeShowsTheNotifierOnlyWhenThePreviewServerAnswers()
+        {
+            Assert.DoesNotContain("notifier shown", _ws.Host(""));
+            var server = _ws.StartPreviewServer();
+            try
+            {
+                Assert.Contains("Preview server on port 8765: notifier shown", _ws.Host(""));
+            }
+            finally
+            {
+                server.Kill();
+            }
+        }
+
+        [Fact]
+        public void RegisteredAdaptorsAreLaidOutInTheExplorer()
+        {
+            const string key = @"Software\Microsoft\VisualStudio\17.0\QuavaNex\VisualPackage\1.0.0.0";
+            using (var adaptor = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(key + @"\Base"))
+                adaptor.SetValue("Engine", "QuavaNex.VisualStudio.CATWSViewBase.CATWSViewToolBarAdaptor, CATWSViewBase");
+            Microsoft.Win32.Registry.LocalMachine.CreateSubKey(key + @"\NoEngine").Dispose();
+            try
+            {
+                var output = _ws.Explorer("");
+                Assert.Single(output.Split('\n'), l => l.StartsWith("[Window Workspace Explorer] button"));
+                Assert.Contains("[Window Workspace Explorer] button CATWSViewToolBarAdaptor", output);
+            }
+            finally
+            {
+                Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(@"Software\Microsoft\VisualStudio\17.0\QuavaNex");
+            }
+        }
+
+        [Fact]
+        public void DisposeCleansTheTckEnvironment()
+        {
+            var output = _ws.Explorer("CmdidWsViewRtWnd");
+            Assert.Contains("[QueryStatus] CmdidWsViewRtWnd: OLECMDF_SUPPORTED, OLECMDF_ENABLED", output);
+            Assert.Contains("[Host] package closed; CATICPath=\n", output);
+        }
+
+        [Fact]
         public void UnknownCommandIsNotSupported()
         {
             Assert.Contains("[Exec] 0x999 -> -2147221248", _ws.Host("0x999"));

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using Castle.DynamicProxy;
 using EnvDTE;
 using EnvDTE80;
@@ -183,22 +181,6 @@ namespace QuavaNex.VisualStudio.Tests
             model.Search();
             Assert.Equal(new[] { "Shape.html", "Circle.txt" }, model.Results.Select(Path.GetFileName));
             Assert.Equal(new[] { new Uri(Path.Combine(_ws.Root, "intel_a", "doc", "Shape.html")).AbsoluteUri }, navigated);
-        }
-
-        [Fact]
-        public void PreviewServerIsStartedOnlyWhenItsPortAnswers()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, Settings.Default.previewPort);
-            Assert.False(MWebEngine.PreviewServerAlreadyStarted());
-            listener.Start();
-            try
-            {
-                Assert.True(MWebEngine.PreviewServerAlreadyStarted());
-            }
-            finally
-            {
-                listener.Stop();
-            }
         }
 
         private sealed class Recorder : IInterceptor

@@ -321,6 +321,7 @@ namespace QuavaNex.VisualStudio.CATWSViewBase
             var menu = new ContextMenu();
             menu.MenuItems.Add("Stop preview server", stopServer);
             _notifier = new NotifyIcon { Icon = System.Drawing.SystemIcons.Information, Text = "Preview server on port " + Settings.Default.previewPort, ContextMenu = menu, Visible = true };
+            System.Diagnostics.Trace.WriteLine(_notifier.Text + ": notifier shown");
         }
 
         public static void stopServer(object sender, EventArgs e)

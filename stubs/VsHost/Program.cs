@@ -105,6 +105,7 @@ namespace VsHost
         private readonly string _solution;
         private readonly string _selected;
         private readonly bool _explorerActive;
+        private readonly List<ToolWindowPane> _framed = new List<ToolWindowPane>();
         private EditorDocument _document;
 
         public Host(Dictionary<string, string> options)
@@ -249,6 +250,7 @@ namespace VsHost
                     Console.WriteLine("[Frame] Show " + pane.Caption);
                     if (form == null && pane.Window is Control control)
                     {
+                        _framed.Add(pane);
                         form = new Form { Text = pane.Caption, Width = 400, Height = 500 };
                         control.Dock = DockStyle.Fill;
                         form.Controls.Add(control);
@@ -261,9 +263,32 @@ namespace VsHost
             });
         }
 
-        /// <summary>Prints the tasks of the error list and where the caret stands.</summary>
+        /// <summary>Prints what a window shows: tree nodes, list items and toolbar items.</summary>
+        private static void PrintWindow(string caption, Control control)
+        {
+            IEnumerable<string> shown = new string[0];
+            if (control is TreeView tree)
+                shown = Nodes(tree.Nodes);
+            else if (control is ListBox list)
+                shown = list.Items.Cast<object>().Select(i => i.ToString());
+            else if (control is ToolStrip strip)
+                shown = strip.Items.Cast<ToolStripItem>().Select(i => "button " + i.Text);
+            foreach (var line in shown)
+                Console.WriteLine("[Window {0}] {1}", caption, line);
+            foreach (Control child in control.Controls)
+                PrintWindow(caption, child);
+        }
+
+        private static IEnumerable<string> Nodes(TreeNodeCollection nodes)
+        {
+            return nodes.Cast<TreeNode>().SelectMany(n => new[] { n.FullPath.Replace("\\", " > ") }.Concat(Nodes(n.Nodes)));
+        }
+
+        /// <summary>Prints the framed windows, the tasks of the error list and where the caret stands.</summary>
         public void PrintState()
         {
+            foreach (var pane in _framed)
+                PrintWindow(pane.Caption, (Control)pane.Window);
             foreach (TaskProvider provider in _taskProviders)
                 foreach (ErrorTask task in provider.Tasks.OfType<ErrorTask>())
                     Console.WriteLine("[ErrorList] {0} {1}({2}): {3}", task.ErrorCategory, task.Document, task.Line + 1, task.Text);
@@ -469,7 +494,7 @@ namespace VsHost
             }
             timer.Stop();
             ((IVsPackage)package).Close();
-            Console.WriteLine("[Host] package closed");
+            Console.WriteLine("[Host] package closed; CATICPath=" + Environment.GetEnvironmentVariable("CATICPath"));
             return 0;
         }
 
