@@ -181,6 +181,16 @@ namespace QuavaNex.VisualStudio.Tests
         }
 
         [Fact]
+        public void BuildSelectionNeedsADocumentInTheWorkspaceUnlessSolutionExplorerHasFocus()
+        {
+            var outside = Path.Combine(Path.GetTempPath(), "outside.cpp");
+            File.WriteAllText(outside, "");
+            Assert.Contains("[QueryStatus] CommandIdMkMkAllMod: OLECMDF_SUPPORTED\n", _ws.Explorer("CommandIdMkMkAllMod", doc: outside));
+            var output = _ws.Host("--solution \"" + _ws.Solution + "\" --doc \"" + _ws.Shape + "\" --explorer-active CmdidWsView CommandIdMkMkAllMod");
+            Assert.Contains("> mkmk -a  (in " + _ws.Root + Path.DirectorySeparatorChar + ")", output);
+        }
+
+        [Fact]
         public void BuildSelectionWithPanelCancelledRunsNothing()
         {
             var output = _ws.Explorer("CommandIdMkMkPanelMod", "cancel\n", _ws.Shape);

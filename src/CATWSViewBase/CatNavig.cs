@@ -297,7 +297,11 @@ namespace QuavaNex.VisualStudio.CATWSViewBase
             }
         }
 
-        public static void StartPreviewServer(bool showNotifier)
+        /// <summary>
+        /// Starts the preview server in the current workspace (in development mode when asked)
+        /// and shows the notifier.
+        /// </summary>
+        public static void StartPreviewServer(bool development)
         {
             var tool = MkmkEngine.FindTool("mkwebpreview");
             if (tool == null)
@@ -305,13 +309,12 @@ namespace QuavaNex.VisualStudio.CATWSViewBase
                 new MessageService().Show("mkwebpreview is not on the tck environment's PATH.", "Preview server");
                 return;
             }
-            var info = new System.Diagnostics.ProcessStartInfo(tool, "-port " + Settings.Default.previewPort) { UseShellExecute = false, WorkingDirectory = CatToolServices.Instance.CurrentWorkspacePath };
+            var info = new System.Diagnostics.ProcessStartInfo(tool, "-port " + Settings.Default.previewPort + (development ? " -dev" : "")) { UseShellExecute = false, WorkingDirectory = CatToolServices.Instance.CurrentWorkspacePath };
             if (Settings.Default.mkwebflag == (uint)CatSCM_Mweb_Mode.CSCM_Mweb_Environment)
                 foreach (var pair in CatToolServices.Instance.Environment)
                     info.EnvironmentVariables[pair.Key] = pair.Value;
             _server = System.Diagnostics.Process.Start(info);
-            if (showNotifier)
-                InitializeNotifier();
+            InitializeNotifier();
         }
 
         public static void InitializeNotifier()
