@@ -183,7 +183,7 @@ namespace QuavaNex.VisualStudio.CATWSViewBase
             int line = selection.ActivePoint.Line, column = selection.ActivePoint.LineCharOffset;
             selection.MoveToLineAndOffset(index + 1, 1);
             selection.Insert("#include \"" + word + ".h\"\n");
-            selection.MoveToLineAndOffset(line + 1, column);
+            selection.MoveToLineAndOffset(line > index ? line + 1 : line, column);
         }
 
         /// <summary>
