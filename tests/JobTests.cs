@@ -53,11 +53,12 @@ namespace QuavaNex.VisualStudio.Tests
         }
 
         [Fact]
-        public void ToggleGoesFromDeclarationToImplementation()
+        public void ToggleGoesBetweenDeclarationAndImplementation()
         {
             var output = _ws.Host("--solution \"" + _ws.Solution + "\" --doc \"" + _ws.Header + ":9:8\" CommandIDctrlshiftf");
             Assert.Contains("[DTE] OpenFile " + _ws.Shape, output);
             Assert.Contains("caret " + _ws.Shape + ":3:1", output);
+            Assert.Contains("caret " + _ws.Header + ":9:1", _ws.Host("--solution \"" + _ws.Solution + "\" --doc \"" + _ws.Shape + ":3:12\" CommandIDctrlshiftf"));
         }
 
         [Fact]

@@ -71,6 +71,14 @@ namespace QuavaNex.VisualStudio.CATWSViewBase
         public static void SetCurrentWorkspace(string workspace)
         {
             CatToolServices.Instance.CurrentWorkspacePath = workspace;
+            PublishWorkspace(workspace);
+        }
+
+        /// <summary>
+        /// Tells the IDE services (help viewer, object browser) which workspace is shown.
+        /// </summary>
+        public static void PublishWorkspace(string workspace)
+        {
             var uiService = CatToolServices.Instance.ServiceProvider?.GetService(typeof(IWorkspaceUIService)) as IWorkspaceUIService;
             uiService?.SetWorkspace(new Workspace(workspace));
         }
@@ -148,7 +156,7 @@ namespace QuavaNex.VisualStudio.CATWSViewBase
             var workspace = CatToolServices.Instance.CurrentWorkspacePath;
             if (Directory.Exists(workspace))
             {
-                CatwsViewTools.SetCurrentWorkspace(workspace);
+                CatwsViewTools.PublishWorkspace(workspace);
                 var root = _WSTreeView.Nodes.Add(Path.GetFileName(workspace.TrimEnd('\\', '/')));
                 root.Tag = workspace;
                 foreach (var framework in CatwsViewTools.GetFrameworks(workspace))
