@@ -81,8 +81,13 @@ namespace QuavaNex.VisualStudio.CATWSViewBase
             if (string.IsNullOrEmpty(workspace) || !Directory.Exists(workspace))
                 return null;
             return Directory.GetFiles(workspace, fileName, SearchOption.AllDirectories)
-                .OrderBy(f => Path.GetFileName(Path.GetDirectoryName(f)).EndsWith("Interfaces", StringComparison.Ordinal) ? 0 : 1)
+                .OrderBy(f => InInterfaceFolder(f) ? 0 : 1)
                 .ThenBy(f => f, StringComparer.Ordinal).FirstOrDefault();
+        }
+
+        private static bool InInterfaceFolder(string file)
+        {
+            return Path.GetFileName(Path.GetDirectoryName(file)).EndsWith("Interfaces", StringComparison.Ordinal);
         }
 
         /// <summary>The 1-based line of the first match, searching from a 0-based index in the given direction; 0 if none.</summary>
@@ -107,7 +112,7 @@ namespace QuavaNex.VisualStudio.CATWSViewBase
         {
             var word = CurrentEditorWord;
             var header = word.Length == 0 ? null : FindInWorkspace(CatToolServices.Instance.CurrentWorkspacePath, word + ".h");
-            if (header == null)
+            if (header == null || !InInterfaceFolder(header))
             {
                 Message("No header found for " + word);
                 return;
@@ -156,7 +161,7 @@ namespace QuavaNex.VisualStudio.CATWSViewBase
             }
             else
             {
-                var classLine = FindLine(lines, @"^\s*(class|struct)\s+\w+", caretLine - 1, false);
+                var classLine = FindLine(lines, @"^\s*(class|struct)\s+\w+[^;]*$", caretLine - 1, false);
                 var className = classLine == 0 ? @"\w+" : Regex.Match(lines[classLine - 1], @"^\s*(?:class|struct)\s+(?:\w+\s+)*?(\w+)\s*(?::|\{|$)").Groups[1].Value;
                 Open(other, @"\b" + className + @"\s*::\s*" + word + @"\s*\(");
             }
