@@ -135,6 +135,10 @@ namespace QuavaNex.VisualStudio.Tests
         public void ExploreOpensTheSelectedFolder()
         {
             Assert.Contains("[Explorer] " + _ws.Root, _ws.Explorer("CmdidWsViewExplore"));
+            var module = Path.Combine(_ws.Root, "FwB", "ModC.m");
+            var output = _ws.Explorer("Select:ModC.m CmdidWsViewExplore");
+            Assert.Contains("[Properties] " + module, output);
+            Assert.Contains("[Explorer] " + module, output);
         }
 
         [Fact]

@@ -27,9 +27,9 @@ namespace QuavaNex.VisualStudio.Tests
         private readonly Workspace _ws = new Workspace();
         private static string ExtensionFolder => Path.Combine(CatToolServices.ExtensionPath, "intel_a");
 
-        private string TckInit(string mkmkbuild)
+        private string TckInit()
         {
-            var path = _ws.Write("tck_init", "#!/bin/sh\necho \"PATH=/opt/tools:$PATH\"\necho mkmkbuild=" + mkmkbuild + "\necho not an entry\n");
+            var path = _ws.Write("tck_init", "#!/bin/sh\necho mkmkbuild=1\n");
             System.Diagnostics.Process.Start("chmod", "+x " + path).WaitForExit();
             return path;
         }
@@ -54,17 +54,19 @@ namespace QuavaNex.VisualStudio.Tests
         }
 
         [Fact]
-        public void TckInitEnvironmentIsKeptAndCleanedAway()
+        public void TckInitStandInEnvironmentIsKeptAndCleanedAway()
         {
             var before = Environment.GetEnvironmentVariable("PATH");
-            CatToolServices.Instance.TckInit(TckInit("621512345"));
+            var tools = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "stubs", "tck", "intel_a", "code", "command"));
+            CatToolServices.Instance.TckInit(Path.Combine(tools, "tck_init"));
             Assert.Equal("621512345", CatToolServices.Instance.GetEnvValue("mkmkbuild"));
-            Assert.StartsWith("/opt/tools:", Environment.GetEnvironmentVariable("PATH"));
-            Assert.Null(CatToolServices.Instance.GetEnvValue("not an entry"));
+            Assert.StartsWith(tools + ":", Environment.GetEnvironmentVariable("PATH"));
+            Assert.Equal(Path.Combine(tools, "mkmk"), MkmkEngine.FindTool("mkmk"));
+            Assert.Null(CatToolServices.Instance.GetEnvValue("tvq"));
             CatToolServices.Instance.CleanEnv();
             Assert.Null(CatToolServices.Instance.GetEnvValue("mkmkbuild"));
             Assert.Equal(before, Environment.GetEnvironmentVariable("PATH"));
-            Assert.Null(Environment.GetEnvironmentVariable("mkmkbuild"));
+            Assert.Null(Environment.GetEnvironmentVariable("CATICPath"));
         }
 
         [Fact]
@@ -73,7 +75,7 @@ namespace QuavaNex.VisualStudio.Tests
             var saved = Settings.Default.tckinit;
             try
             {
-                Settings.Default.tckinit = TckInit("1");
+                Settings.Default.tckinit = TckInit();
                 var envFile = Path.Combine(ExtensionFolder, "FENDELORRichApps.txt");
                 Directory.CreateDirectory(ExtensionFolder);
                 File.WriteAllText(envFile, "A=1\n");

@@ -7,7 +7,8 @@
 //
 // VsHost.exe [--install DIR] [--solution S.sln] [--doc FILE[:LINE[:COLUMN]]] [--explorer-active]
 //            [--select PROJECT/ITEM] [--release NAME] COMMAND...
-// COMMAND: a PkgCmdIdList name (or a hexadecimal id), SetAsStartPage (the priority command 0x44C) or EndZombie.
+// COMMAND: a PkgCmdIdList name (or a hexadecimal id), SetAsStartPage (the priority command 0x44C),
+//          EndZombie, or Select:NAME (the user selects that node in the workspace explorer).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -296,6 +297,31 @@ namespace VsHost
                 Console.WriteLine("[Editor] caret {0}:{1}:{2}", _document.Path, _document.Line, _document.Column);
         }
 
+        /// <summary>Selects, as the user would, the first node of that name in a framed tree.</summary>
+        public void SelectNode(string name)
+        {
+            foreach (var tree in _framed.SelectMany(p => Trees((Control)p.Window)))
+            {
+                var node = tree.Nodes.Find(name, true).FirstOrDefault() ?? Flatten(tree.Nodes).FirstOrDefault(n => n.Text == name);
+                if (node != null)
+                {
+                    tree.SelectedNode = node;
+                    return;
+                }
+            }
+            Console.WriteLine("[Host] no node " + name);
+        }
+
+        private static IEnumerable<TreeView> Trees(Control control)
+        {
+            return (control is TreeView tree ? new[] { tree } : new TreeView[0]).Concat(control.Controls.Cast<Control>().SelectMany(Trees));
+        }
+
+        private static IEnumerable<TreeNode> Flatten(TreeNodeCollection nodes)
+        {
+            return nodes.Cast<TreeNode>().SelectMany(n => new[] { n }.Concat(Flatten(n.Nodes)));
+        }
+
         public void EndZombie()
         {
             foreach (var sink in _shellSinks.ToList())
@@ -466,6 +492,10 @@ namespace VsHost
                     if (command == "EndZombie")
                     {
                         host.EndZombie();
+                    }
+                    else if (command.StartsWith("Select:", StringComparison.Ordinal))
+                    {
+                        host.SelectNode(command.Substring(7));
                     }
                     else if (command == "SetAsStartPage")
                     {
