@@ -22,6 +22,11 @@ namespace QuavaNex.VisualStudio.CATWSViewBase
     {
         private static readonly string[] SourceExtensions = { ".cpp", ".cxx", ".cc", ".c" };
 
+        private static bool IsSource(string file)
+        {
+            return SourceExtensions.Contains(Path.GetExtension(file).ToLowerInvariant());
+        }
+
         private static DTE2 Dte => (DTE2)CatToolServices.Instance.ServiceProvider.GetService(typeof(DTE));
 
         private static Document ActiveDocument => Dte?.ActiveDocument;
@@ -125,7 +130,7 @@ namespace QuavaNex.VisualStudio.CATWSViewBase
         {
             var name = Path.GetFileNameWithoutExtension(file);
             var workspace = CatToolServices.Instance.CurrentWorkspacePath;
-            if (SourceExtensions.Contains(Path.GetExtension(file).ToLowerInvariant()))
+            if (IsSource(file))
                 return FindInWorkspace(workspace, name + ".h");
             return SourceExtensions.Select(e => FindInWorkspace(workspace, name + e)).FirstOrDefault(f => f != null);
         }
@@ -146,15 +151,16 @@ namespace QuavaNex.VisualStudio.CATWSViewBase
         {
             var document = ActiveDocument;
             var lines = Lines(document);
-            var caretLine = Selection.ActivePoint.Line;
-            var word = CurrentEditorWord;
+            var caret = Selection.ActivePoint;
+            var caretLine = caret.Line;
+            var word = WordAt(lines[caretLine - 1], caret.LineCharOffset);
             var other = Counterpart(document.FullName);
             if (other == null || word.Length == 0)
             {
                 Message("No counterpart found for " + document.Name);
                 return;
             }
-            if (SourceExtensions.Contains(Path.GetExtension(document.FullName).ToLowerInvariant()))
+            if (IsSource(document.FullName))
             {
                 var method = Regex.Match(lines[caretLine - 1], @"(\w+)\s*::\s*(~?\w+)\s*\(");
                 Open(other, @"\b" + (method.Success ? method.Groups[2].Value : word) + @"\s*\(");

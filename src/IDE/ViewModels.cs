@@ -113,10 +113,8 @@ namespace QuavaNex.VisualStudio.IDE.Application.Shell.ViewModels
             var text = SearchText.Trim();
             if (text.Length == 0)
                 return;
-            Results = _documents.Where(d => Path.GetFileNameWithoutExtension(d).IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0)
-                .Concat(_documents.Where(d => Path.GetFileNameWithoutExtension(d).IndexOf(text, StringComparison.OrdinalIgnoreCase) < 0
-                    && File.ReadAllText(d).IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0))
-                .ToList();
+            var byName = _documents.ToLookup(d => Path.GetFileNameWithoutExtension(d).IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0);
+            Results = byName[true].Concat(byName[false].Where(d => File.ReadAllText(d).IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0)).ToList();
             if (Results.Count == 0)
                 _messageService.Show("No help document found for " + text, "Help Viewer");
             else

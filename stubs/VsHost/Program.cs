@@ -269,7 +269,7 @@ namespace VsHost
         {
             IEnumerable<string> shown = new string[0];
             if (control is TreeView tree)
-                shown = Nodes(tree.Nodes);
+                shown = Flatten(tree.Nodes).Select(n => n.FullPath.Replace("\\", " > "));
             else if (control is ListBox list)
                 shown = list.Items.Cast<object>().Select(i => i.ToString());
             else if (control is ToolStrip strip)
@@ -278,11 +278,6 @@ namespace VsHost
                 Console.WriteLine("[Window {0}] {1}", caption, line);
             foreach (Control child in control.Controls)
                 PrintWindow(caption, child);
-        }
-
-        private static IEnumerable<string> Nodes(TreeNodeCollection nodes)
-        {
-            return nodes.Cast<TreeNode>().SelectMany(n => new[] { n.FullPath.Replace("\\", " > ") }.Concat(Nodes(n.Nodes)));
         }
 
         /// <summary>Prints the framed windows, the tasks of the error list and where the caret stands.</summary>
@@ -302,7 +297,7 @@ namespace VsHost
         {
             foreach (var tree in _framed.SelectMany(p => Trees((Control)p.Window)))
             {
-                var node = tree.Nodes.Find(name, true).FirstOrDefault() ?? Flatten(tree.Nodes).FirstOrDefault(n => n.Text == name);
+                var node = Flatten(tree.Nodes).FirstOrDefault(n => n.Text == name);
                 if (node != null)
                 {
                     tree.SelectedNode = node;
