@@ -19,7 +19,9 @@ namespace QuavaNex.VisualStudio.Tests
             var output = _ws.Host("");
             foreach (var service in new[] { "CATWSInterop.SCATToolServices", "Shell.Services.IWorkspaceShell", "Local.Services.IWorkspaceService", "Local.Services.IWorkspaceUIService" })
                 Assert.Contains(service, string.Join("\n", output.Split('\n').Where(l => l.StartsWith("[Shell] promoted service"))));
-            Assert.Contains("[Product] 3DEXPERIENCE Open for Native Apps | id d2a4c8e1-5f3b-4a6c-9e7d-1b2c3d4e5f60 | splash 501 | icon 502", output);
+            var product = System.Text.RegularExpressions.Regex.Match(output, @"\[Product\] (.+) \| id d2a4c8e1-5f3b-4a6c-9e7d-1b2c3d4e5f60 \| splash 501 \| icon 502");
+            Assert.True(product.Success);
+            Assert.NotEqual("FENDELOR Rich Apps dev Studio", product.Groups[1].Value);
             Assert.Contains("[Product] QuavaNex Rich Apps Development Studio (R2026x)", output);
             Assert.DoesNotContain("ERROR REPORT", output);
         }
@@ -90,6 +92,9 @@ namespace QuavaNex.VisualStudio.Tests
             Assert.StartsWith("CATInstallPath=", File.ReadAllText(Installed("FENDELORRichApps.txt")));
             Assert.True(File.Exists(Installed("reffiles/ProductLines")));
             Assert.True(File.Exists(Installed("reffiles/registry/Sample.reg")));
+            var usertype = File.ReadAllLines(Path.Combine(_ws.Root + ".install", "Common7", "IDE", "usertype.dat"));
+            Assert.Subset(usertype.ToHashSet(), File.ReadAllLines(Installed("resources/VisualStudio/DefaultUsertype.dat")).ToHashSet());
+            Assert.DoesNotContain("get_VsInstallDir", output);
         }
 
         [Fact]

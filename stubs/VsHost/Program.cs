@@ -455,6 +455,11 @@ namespace VsHost
             var packageType = types.Single(t => t.GetCustomAttributesData().Any(a => a.AttributeType == typeof(PackageRegistrationAttribute)));
             var ids = types.Single(t => t.Name == "PkgCmdIdList").GetFields(BindingFlags.Public | BindingFlags.Static).ToDictionary(f => f.Name, f => (uint)f.GetValue(null), StringComparer.OrdinalIgnoreCase);
             var host = new Host(options);
+            // As Visual Studio's install does: its folder under its version's key.
+            var ide = Path.Combine(root, "Common7", "IDE") + Path.DirectorySeparatorChar;
+            Directory.CreateDirectory(ide);
+            using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\VisualStudio\" + ((DTE2)host.GetService(typeof(DTE))).Version))
+                key.SetValue("InstallDir", ide);
             var package = Activator.CreateInstance(packageType);
             Console.WriteLine("[Host] loading " + packageType.FullName);
             ((IVsPackage)package).SetSite(host);
