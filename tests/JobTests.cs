@@ -246,6 +246,7 @@ namespace QuavaNex.VisualStudio.Tests
             var output = _ws.Host("--solution \"" + _ws.Solution + "\" --select ModA.m/Start.html SetAsStartPage");
             Assert.Contains("[Project ModA.m] StartPage = Start.html", output);
             Assert.Contains("[Exec] SetAsStartPage -> 0", output);
+            Assert.Contains("[Exec] SetAsStartPage -> 0", _ws.Host("--solution \"" + _ws.Solution + "\" --select ModA.m SetAsStartPage"));
         }
     }
 }

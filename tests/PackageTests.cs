@@ -104,6 +104,9 @@ namespace QuavaNex.VisualStudio.Tests
             Assert.Single(File.ReadAllLines(Installed("FENDELORRichApps.txt")), l => l.StartsWith("RADECATSettingPath="));
             Assert.Contains("[Commands] Edit.GotoHeader3DS (265) bound to Text Editor::ctrl+t", output);
             Assert.Contains("[DTE] ExecuteCommand Tools.Options 5C15634A-0901-4d9f-B1D3-6485C45D0A3E", output);
+            var late = new Workspace();
+            Assert.Contains("[Commands] Edit.GotoHeader3DS (265) bound to Text Editor::ctrl+t", late.Host("--after-startup"));
+            Assert.Contains("RADECATSettingPath=", File.ReadAllText(Path.Combine(late.Root + ".install", "intel_a", "FENDELORRichApps.txt")));
         }
     }
 }

@@ -168,6 +168,7 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
                         continue;
 
                     var engine = rksub.GetValue("Engine") as string;
+                    rksub.Close();
                     if (engine == null)
                         continue;
                     try
@@ -185,6 +186,7 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
                         Trace.WriteLine(ex.StackTrace);
                     }
                 }
+                rk.Close();
             }
             // The layout request is sent whenever the DTE was obtained, even when no registry key
             // was found and the list is empty.
@@ -898,8 +900,7 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
                     /*Overwrite files*/
                     try
                     {
-                        // EnvDir.txt is written before setcatenv runs, so the existence check
-                        // after the process always passes once this write succeeds.
+                        // EnvDir.txt marks the setup as done; a failed setup removes it again.
                         File.WriteAllText(envDirTxt, envDir);
                         var envNameTxt = Path.Combine(ExtensionPath, @"intel_a\EnvName.txt");
                         if (!File.Exists(envNameTxt))
@@ -934,11 +935,10 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
                         };
 
                         var p = Process.Start(process1Info);
-                        // Blocks until setcatenv exits. Output is redirected but never read, so
-                        // large output could fill the pipe buffer and stall it.
-                        if (p != null) p.WaitForExit();
+                        // Blocks until setcatenv exits. Its output is read, so it never fills the pipe.
+                        if (p != null) { p.StandardOutput.ReadToEnd(); p.WaitForExit(); }
 
-                        if (!File.Exists(envDirTxt))
+                        if (!File.Exists(envFile))
                         {
                             var message = VSPackage_nls.Cannot_create_environment_file;
                             System.Windows.Forms.MessageBox.Show(message);
@@ -947,6 +947,8 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
                     }
                     catch (Exception ex)
                     {
+                        if (File.Exists(envDirTxt))
+                            File.Delete(envDirTxt);
                         CatLogManager.SendMail(ex, null);
                     }
                     // Runs even when the setup above failed and was only reported.
@@ -967,6 +969,9 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
                     // The cookie is kept for UnadviseShellPropertyChanges in
                     // OnShellPropertyChange.
                     ErrorHandler.ThrowOnFailure(sh.AdviseShellPropertyChanges(this, out _cookie));
+                    // Loaded after startup, the zombie state has already ended and no change comes.
+                    if (ErrorHandler.Succeeded(sh.GetProperty(-9014, out var zombie)) && zombie is false)
+                        OnShellPropertyChange(-9014, false);
                 }
 
             }
@@ -1105,8 +1110,7 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
 
         /// <summary>
         /// Merges default user types into usertype.dat, first backing it up as usertype.old. Lines
-        /// are added only when not found anywhere in the current text, as substrings, so a line
-        /// contained in a longer word is skipped.
+        /// are added only when the current file has no such line.
         /// </summary>
         private void UpdateUserType()
         {
@@ -1122,17 +1126,14 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
                 {
                     var usertypeold = usertypedatfile.Replace(".dat", ".old");
                     File.Copy(usertypedatfile, usertypeold, true);
-                    var filestring = File.ReadAllText(usertypedatfile);
+                    var filestring = File.ReadAllLines(usertypedatfile);
                     var lines = File.ReadAllLines(sourceusertypedatfile);
-                    // On an exception the writer is not closed until it is finalized, so the file
-                    // can stay locked.
-                    var sw = File.AppendText(usertypedatfile);
+                    using (var sw = File.AppendText(usertypedatfile))
                     foreach (var line in lines)
                     {
                         if (!filestring.Contains(line))
                             sw.WriteLine(line);
                     }
-                    sw.Close();
                 }
             }
             catch (Exception ex)
@@ -1473,12 +1474,13 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
 
                     if (null != selectedUiHierarchyItems)
                     {
-                        // Each selected Solution Explorer item is assumed to wrap a ProjectItem; a
-                        // selection such as a project node gives a null projItem and the property
-                        // access throws.
+                        // Only selected project items can be start pages; a project or solution
+                        // node is passed over.
                         foreach (UIHierarchyItem selUIHierItem in selectedUiHierarchyItems)
                         {
                             var projItem = selUIHierItem.Object as ProjectItem;
+                            if (projItem == null)
+                                continue;
                             CatwsViewTools.setMWebProjectProperties(null, projItem.ContainingProject, projItem.ContainingProject.Name, selUIHierItem.Name);
                         }
                     }

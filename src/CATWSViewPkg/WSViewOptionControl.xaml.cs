@@ -176,12 +176,13 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
         return File.Exists(newValue);
 
       // Trimmed before it is stored, so the stored path and the cached tckinitPath hold the same
-      // string.
+      // string. A refresh caused only by a newer env file keeps the stored path.
       newValue = newValue.Trim();
-      CATSCMBase.Properties.Settings.Default.tckinit = this.tckinitPath = newValue;
+      var path = isNewExistingFile ? newValue : this.tckinitPath;
+      CATSCMBase.Properties.Settings.Default.tckinit = this.tckinitPath = path;
       CATSCMBase.Properties.Settings.Default.Save();
 
-      CatToolServices.OverwriteTckInitPath(newValue, "");
+      CatToolServices.OverwriteTckInitPath(path, "");
 
       bool newFileExists = System.IO.File.Exists(newValue);
       // The restart prompt appears at most once per control instance and only for a real change to
@@ -191,8 +192,8 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
         this._warningRestart = true;
       }
 
-      // Re-initialises the tool with the new path after it has been saved and overwritten.
-      CatToolServices.Instance.TckInit(newValue);
+      // Re-initialises the tool with the saved path after it has been saved and overwritten.
+      CatToolServices.Instance.TckInit(path);
 
       return File.Exists(newValue);
     }
@@ -206,12 +207,15 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
       }
     }
     /// <summary>
-    /// Saves the setting on every text change.
+    /// Saves the setting on every text change, except to a placeholder.
     /// </summary>
     private void _TBStart_TextChanged(object sender, TextChangedEventArgs e)
     {
-      CATSCMBase.Properties.Settings.Default.Exe = this._tbStart.Text;
-      CATSCMBase.Properties.Settings.Default.Save();
+      if (this._tbStart.Text != "Executable associated to dll" && this._tbStart.Text != "Enter value")
+      {
+        CATSCMBase.Properties.Settings.Default.Exe = this._tbStart.Text;
+        CATSCMBase.Properties.Settings.Default.Save();
+      }
     }
 
     private void _tbStart_LostKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)

@@ -14,6 +14,11 @@ namespace Microsoft.VisualStudio
             return hr < 0;
         }
 
+        public static bool Succeeded(int hr)
+        {
+            return hr >= 0;
+        }
+
         public static int ThrowOnFailure(int hr)
         {
             if (hr < 0)

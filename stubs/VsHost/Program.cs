@@ -6,7 +6,7 @@
 // input, one line each ("ok", "cancel", "yes", "no" or the text to type); none left means cancel.
 //
 // VsHost.exe [--install DIR] [--solution S.sln] [--doc FILE[:LINE[:COLUMN]]] [--explorer-active]
-//            [--select PROJECT/ITEM] [--release NAME] COMMAND...
+//            [--select PROJECT[/ITEM]] [--release NAME] [--after-startup] COMMAND...
 // COMMAND: a PkgCmdIdList name (or a hexadecimal id), SetAsStartPage (the priority command 0x44C),
 //          EndZombie, or Select:NAME (the user selects that node in the workspace explorer).
 using System;
@@ -106,6 +106,7 @@ namespace VsHost
         private readonly string _solution;
         private readonly string _selected;
         private readonly bool _explorerActive;
+        private bool _zombie;
         private readonly List<ToolWindowPane> _framed = new List<ToolWindowPane>();
         private EditorDocument _document;
 
@@ -114,6 +115,7 @@ namespace VsHost
             options.TryGetValue("solution", out _solution);
             options.TryGetValue("select", out _selected);
             _explorerActive = options.ContainsKey("explorer-active");
+            _zombie = !options.ContainsKey("after-startup");
             if (options.TryGetValue("doc", out var doc))
             {
                 var parts = Regex.Match(doc, @"^(.*?)(?::(\d+))?(?::(\d+))?$");
@@ -125,6 +127,7 @@ namespace VsHost
             _services.Add(typeof(SVsShell), Calls.Make<IVsShell>(new Dictionary<string, Func<object[], object>>
             {
                 ["AdviseShellPropertyChanges"] = a => { _shellSinks.Add((IVsShellPropertyEvents)a[0]); a[1] = (uint)_shellSinks.Count; return 0; },
+                ["GetProperty"] = a => { a[1] = (int)a[0] == -9014 ? (object)_zombie : null; return 0; },
                 ["UnadviseShellPropertyChanges"] = a => { Console.WriteLine("[Shell] unadvised shell property events " + a[0]); return 0; },
                 ["IsPackageLoaded"] = a => { a[1] = null; return 0; },
                 ["LoadPackage"] = a => { Console.WriteLine("[Shell] LoadPackage {0}: not installed", a[0]); a[1] = null; return -2147467259; }
@@ -319,6 +322,7 @@ namespace VsHost
 
         public void EndZombie()
         {
+            _zombie = false;
             foreach (var sink in _shellSinks.ToList())
                 sink.OnShellPropertyChange(-9014, false);
         }
@@ -380,10 +384,11 @@ namespace VsHost
                 {
                     var parts = (_selected ?? "").Split(new[] { '/' }, 2);
                     var project = Projects().FirstOrDefault(p => p.Name == parts[0]);
-                    if (project == null || parts.Length < 2)
+                    if (project == null)
                         return new UIHierarchyItem[0];
-                    var item = Calls.Make<ProjectItem>(Table(("get_ContainingProject", b => project), ("get_Name", b => parts[1])));
-                    return new[] { Calls.Make<UIHierarchyItem>(Table(("get_Name", b => parts[1]), ("get_Object", b => item))) };
+                    // A project name alone selects the project's node.
+                    var item = parts.Length < 2 ? project : (object)Calls.Make<ProjectItem>(Table(("get_ContainingProject", b => project), ("get_Name", b => parts[1])));
+                    return new[] { Calls.Make<UIHierarchyItem>(Table(("get_Name", b => parts.Last()), ("get_Object", b => item))) };
                 })));
             var toolWindows = Calls.Make<ToolWindows>(Table(("get_SolutionExplorer", a => explorer)));
             var itemOperations = Calls.Make<ItemOperations>(Table(
@@ -430,8 +435,8 @@ namespace VsHost
             {
                 if (!args[i].StartsWith("--", StringComparison.Ordinal))
                     commands.Add(args[i]);
-                else if (args[i] == "--explorer-active")
-                    options["explorer-active"] = "";
+                else if (args[i] == "--explorer-active" || args[i] == "--after-startup")
+                    options[args[i].Substring(2)] = "";
                 else
                     options[args[i].Substring(2)] = args[++i];
             }
@@ -460,6 +465,9 @@ namespace VsHost
             Directory.CreateDirectory(ide);
             using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\VisualStudio\" + ((DTE2)host.GetService(typeof(DTE))).Version))
                 key.SetValue("InstallDir", ide);
+            var timer = new Timer { Interval = 100 };
+            timer.Tick += Host.AnswerDialogs;
+            timer.Start();
             var package = Activator.CreateInstance(packageType);
             Console.WriteLine("[Host] loading " + packageType.FullName);
             ((IVsPackage)package).SetSite(host);
@@ -481,9 +489,6 @@ namespace VsHost
                 Console.WriteLine("[Product] details failed: " + ex.Message);
             }
 
-            var timer = new Timer { Interval = 100 };
-            timer.Tick += Host.AnswerDialogs;
-            timer.Start();
             var target = (IOleCommandTarget)package;
             foreach (var command in commands)
             {
