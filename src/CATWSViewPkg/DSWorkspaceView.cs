@@ -328,9 +328,9 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
                 options += dlg.GetFullOptions();
             }
 
-            // mkmkflag == 1 is passed as the engine's third argument. The same setting decides
-            // whether MkRtv follows a link.
-            MkmkEngine.Mkmk(CatToolServices.Instance.CurrentWorkspacePath, options, CATSCMBase.Properties.Settings.Default.mkmkflag == 1);
+            // Whether mkmkflag is the environment mode is passed as the engine's third argument. The
+            // same setting decides whether MkRtv follows a link.
+            MkmkEngine.Mkmk(CatToolServices.Instance.CurrentWorkspacePath, options, CATSCMBase.Properties.Settings.Default.mkmkflag == (uint)CatSCM_Mkrtv_Mode.CSCM_Mkrtv_Environment);
 
             // The IntelliSense refresh is one-shot: the flag is cleared before AddIntellisense
             // runs, so a throw there will not retry on the next build.
@@ -351,7 +351,7 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
             CatwsViewTools.Instance().ErrorListPvd.Tasks.Clear();
 
             foreach (var singleAdlFile in selectedAdlFiles)
-                MkmkEngine.Mkmk(singleAdlFile, " -a", CATSCMBase.Properties.Settings.Default.mkmkflag == 1);
+                MkmkEngine.Mkmk(singleAdlFile, " -a", CATSCMBase.Properties.Settings.Default.mkmkflag == (uint)CatSCM_Mkrtv_Mode.CSCM_Mkrtv_Environment);
 
             if (CatwsViewTools.IntellisenseToBeUpdated)
             {
@@ -375,7 +375,7 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
 
             CatwsViewTools.Instance().ErrorListPvd.Tasks.Clear();
 
-            MkmkEngine.Mkmk(CatToolServices.Instance.CurrentWorkspacePath, compOptions, CATSCMBase.Properties.Settings.Default.mkmkflag == 1);
+            MkmkEngine.Mkmk(CatToolServices.Instance.CurrentWorkspacePath, compOptions, CATSCMBase.Properties.Settings.Default.mkmkflag == (uint)CatSCM_Mkrtv_Mode.CSCM_Mkrtv_Environment);
 
             if (CatwsViewTools.IntellisenseToBeUpdated)
             {
@@ -396,7 +396,7 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
 
             var selectedAdlFiles = GetAdlFiles2(0);
             foreach (var singleAdlFile in selectedAdlFiles)
-                MkmkEngine.Mkmk(singleAdlFile, compOptions, CATSCMBase.Properties.Settings.Default.mkmkflag == 1);
+                MkmkEngine.Mkmk(singleAdlFile, compOptions, CATSCMBase.Properties.Settings.Default.mkmkflag == (uint)CatSCM_Mkrtv_Mode.CSCM_Mkrtv_Environment);
 
             if (CatwsViewTools.IntellisenseToBeUpdated)
             {
@@ -407,7 +407,7 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
 
         /// <summary>
         /// Links each selected folder with no options and false as the flag, then runs MkRtv once
-        /// afterwards when mkmkflag is 1.
+        /// afterwards when mkmkflag is the environment mode.
         /// </summary>
         private void Exec_icmdMkLnkAll3(object sender, EventArgs e)
         {
@@ -418,7 +418,7 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
             foreach (var singleAdlFile in selectedAdlFiles)
                 MkmkEngine.Mklnk(singleAdlFile, "", false);
 
-            if (CATSCMBase.Properties.Settings.Default.mkmkflag == 1)
+            if (CATSCMBase.Properties.Settings.Default.mkmkflag == (uint)CatSCM_Mkrtv_Mode.CSCM_Mkrtv_Environment)
                 MkmkEngine.MkRtv("");
 
             if (CatwsViewTools.IntellisenseToBeUpdated)
@@ -431,7 +431,7 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
         private void Exec_icmdMkLinkAllWS(object sender, EventArgs e)
         {
             CatwsViewTools.Instance().ErrorListPvd.Tasks.Clear();
-            MkmkEngine.Mklnk(CatToolServices.Instance.CurrentWorkspacePath, " -a", CATSCMBase.Properties.Settings.Default.mkmkflag == 1);
+            MkmkEngine.Mklnk(CatToolServices.Instance.CurrentWorkspacePath, " -a", CATSCMBase.Properties.Settings.Default.mkmkflag == (uint)CatSCM_Mkrtv_Mode.CSCM_Mkrtv_Environment);
             if (CatwsViewTools.IntellisenseToBeUpdated)
             {
                 CatwsViewTools.IntellisenseToBeUpdated = false;
@@ -970,8 +970,8 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
                     // OnShellPropertyChange.
                     ErrorHandler.ThrowOnFailure(sh.AdviseShellPropertyChanges(this, out _cookie));
                     // Loaded after startup, the zombie state has already ended and no change comes.
-                    if (ErrorHandler.Succeeded(sh.GetProperty(-9014, out var zombie)) && zombie is false)
-                        OnShellPropertyChange(-9014, false);
+                    if (ErrorHandler.Succeeded(sh.GetProperty((int)__VSSPROPID.VSSPROPID_Zombie, out var zombie)) && zombie is false)
+                        OnShellPropertyChange((int)__VSSPROPID.VSSPROPID_Zombie, false);
                 }
 
             }
@@ -992,12 +992,12 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
             {
                 var dte2 = (DTE2)GetService(typeof(DTE));
                 var cmds = dte2.Commands;
-                AttribShortcut(cmds, "Edit.GotoHeader3DS", 265, "Text Editor::ctrl+t");
-                AttribShortcut(cmds, "Edit.SwapSrcHeader3DS", 272, "Text Editor::ctrl+q");
-                AttribShortcut(cmds, "Edit.AddComments3DS", 305, "Text Editor::ctrl+shift+d");
+                AttribShortcut(cmds, "Edit.GotoHeader3DS", (int)PkgCmdIdList.CommandIdGoToDecl, "Text Editor::ctrl+t");
+                AttribShortcut(cmds, "Edit.SwapSrcHeader3DS", (int)PkgCmdIdList.CommandIdSwapDeclImpl, "Text Editor::ctrl+q");
+                AttribShortcut(cmds, "Edit.AddComments3DS", (int)PkgCmdIdList.CommandIdAddComment, "Text Editor::ctrl+shift+d");
                 // An object array gives one command several bindings across scopes.
-                AttribShortcut(cmds, "Build.FENDELORBuildModule", 296, new object[] { "Global::f7", "Text Editor::f7", "QuavaNex Code Gen Editor::f7" });
-                AttribShortcut(cmds, "Help.FENDELORHelpViewer", 288, "Global::alt+f1");
+                AttribShortcut(cmds, "Build.FENDELORBuildModule", (int)PkgCmdIdList.CommandIdMkLnkAllMod, new object[] { "Global::f7", "Text Editor::f7", "QuavaNex Code Gen Editor::f7" });
+                AttribShortcut(cmds, "Help.FENDELORHelpViewer", (int)PkgCmdIdList.CommandIdCNextHelpViewer, "Global::alt+f1");
                 AttribShortcut(cmds, "Window.ExploreFromObj3DS", 1, "Text Editor::ctrl+shift+x");
                 AttribShortcut(cmds, "File.CheckPub_SCM_FENDELOR", 1, "Global::f8");
                 AttribShortcut(cmds, "Edit.Add_Include", 1, "Text Editor::ctrl+shift+h");
@@ -1029,7 +1029,7 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
         {
             try
             {
-                if (-9014 == propid)
+                if ((int)__VSSPROPID.VSSPROPID_Zombie == propid)
                 {
                     var zombie = (bool)var;
                     if (!zombie)
@@ -1458,7 +1458,7 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
         /// </summary>
         public int Exec(ref Guid pguidCmdGroup, uint nCmdId, uint nCmdexecopt, IntPtr pvaIn, IntPtr pvaOut)
         {
-            const uint cmdId = 0x0000044C;
+            const uint cmdId = (uint)VSConstants.VSStd2KCmdID.SETASSTARTPAGE;
             const string guid = "1496A755-94DE-11D0-8C3F-00C04FC2AAE2";
 
             // The group GUID is compared as an upper-case string, because Guid.ToString yields
@@ -1513,8 +1513,7 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
 
         /// <summary>
         /// Only prgCmds[0] is read and written, whatever cCmds says, so one command is resolved per
-        /// call. Commands whose group is not this package's set get the raw HRESULT
-        /// OLECMDERR_E_NOTSUPPORTED (-2147221248, 0x80040100).
+        /// call. Commands whose group is not this package's set get OLECMDERR_E_NOTSUPPORTED.
         /// </summary>
         public int QueryStatus(ref Guid pguidCmdGroup, uint cCmds, OLECMD[] prgCmds, IntPtr pCmdText)
         {
@@ -1523,8 +1522,8 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
 
             const uint cmdf = (uint)OLECMDF.OLECMDF_SUPPORTED;
 
-            if (pguidCmdGroup.ToString().ToLower() != "4b33fdc4-8408-421c-b507-a8e70515cd45")
-                return -2147221248;
+            if (pguidCmdGroup != GuidList.GuidCatwsViewPkgCmdSet)
+                return (int)Microsoft.VisualStudio.OLE.Interop.Constants.OLECMDERR_E_NOTSUPPORTED;
             // The explorer pane is looked up lazily and only when it already exists (create =
             // false). Until the workspace window has been opened, every command that needs the
             // tree stays supported but disabled.
@@ -1717,8 +1716,7 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
                         break;
                     }
             }
-            // S_OK.
-            return 0;
+            return VSConstants.S_OK;
         }
         #endregion
 

@@ -279,14 +279,14 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
       if (dte2 != null)
       {
         EnvDTE.Commands cmdsColl = dte2.Commands;
-        AttribShortcut(cmdsColl, "Edit.GotoHeader3DS", 265, "Text Editor::ctrl+t");
-        AttribShortcut(cmdsColl, "Edit.SwapSrcHeader3DS", 272, "Text Editor::ctrl+q");
-        AttribShortcut(cmdsColl, "Edit.AddComments3DS", 305, "Text Editor::ctrl+shift+d");
-        AttribShortcut(cmdsColl, "Build.3DSBuildModule", 296, new object[] { "Global::f7", "Text Editor::f7", "QuavaNex Code Gen Editor::f7" });
-        AttribShortcut(cmdsColl, "Help.3DSHelpViewer", 288, "Text Editor::alt+f1");
+        AttribShortcut(cmdsColl, "Edit.GotoHeader3DS", (int)PkgCmdIdList.CommandIdGoToDecl, "Text Editor::ctrl+t");
+        AttribShortcut(cmdsColl, "Edit.SwapSrcHeader3DS", (int)PkgCmdIdList.CommandIdSwapDeclImpl, "Text Editor::ctrl+q");
+        AttribShortcut(cmdsColl, "Edit.AddComments3DS", (int)PkgCmdIdList.CommandIdAddComment, "Text Editor::ctrl+shift+d");
+        AttribShortcut(cmdsColl, "Build.3DSBuildModule", (int)PkgCmdIdList.CommandIdMkLnkAllMod, new object[] { "Global::f7", "Text Editor::f7", "QuavaNex Code Gen Editor::f7" });
+        AttribShortcut(cmdsColl, "Help.3DSHelpViewer", (int)PkgCmdIdList.CommandIdCNextHelpViewer, "Text Editor::alt+f1");
         AttribShortcut(cmdsColl, "Window.ExploreFromObj3DS", 1, "Text Editor::ctrl+shift+x");
         AttribShortcut(cmdsColl, "File.CheckPub_SCM_3DS", 1, "Global::f8");
-        AttribShortcut(cmdsColl, "Edit.AddInclude3DS", 311, "Text Editor::ctrl+shift+h");
+        AttribShortcut(cmdsColl, "Edit.AddInclude3DS", (int)PkgCmdIdList.CommandIdIncludeClass, "Text Editor::ctrl+shift+h");
       }
 
       // Shown even when the DTE service was not available and nothing was bound.
