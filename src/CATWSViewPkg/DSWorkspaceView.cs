@@ -159,8 +159,7 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
                 rk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\QuavaNex\VisualPackage\1.0");
             if (rk != null)
             {
-                var vers = rk.GetSubKeyNames();
-                foreach (var subKeyName in vers)
+                foreach (var subKeyName in rk.GetSubKeyNames())
                 {
                     var rksub = rk.OpenSubKey(subKeyName);
 
@@ -315,7 +314,7 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
         /// dialog's full options appended. The dialog is only constructed to read its options, not
         /// shown here.
         /// </summary>
-        private void Exec_icmdMkMkAll2(object sender, EventArgs e)
+        private void Exec_icmdMkMkAllWs(object sender, EventArgs e)
         {
             CatwsViewTools.Instance().ErrorListPvd.Tasks.Clear();
 
@@ -345,9 +344,9 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
         /// Builds the selection: the active document's folder, or else the Solution Explorer
         /// selection, each with " -a".
         /// </summary>
-        private void Exec_icmdMkMkAll3(object sender, EventArgs e)
+        private void Exec_icmdMkMkAllMod(object sender, EventArgs e)
         {
-            var selectedAdlFiles = GetAdlFiles2(0);
+            var selectedAdlFiles = GetActiveDocOrAdlFiles(0);
             CatwsViewTools.Instance().ErrorListPvd.Tasks.Clear();
 
             foreach (var singleAdlFile in selectedAdlFiles)
@@ -364,7 +363,7 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
         /// GetCompilationOptions returning false (for example when the options panel is cancelled)
         /// aborts before the error list is cleared.
         /// </summary>
-        private void Exec_icmdMkMkPanel2(object sender, EventArgs e)
+        private void Exec_icmdMkMkPanelWs(object sender, EventArgs e)
         {
             string compOptions;
             bool result = CATWSViewToolBarAdaptor.GetCompilationOptions(out compOptions);
@@ -384,7 +383,7 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
             }
         }
 
-        private void Exec_icmdMkMkPanel3(object sender, EventArgs e)
+        private void Exec_icmdMkMkPanelMod(object sender, EventArgs e)
         {
 
             string compOptions;
@@ -394,7 +393,7 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
 
             CatwsViewTools.Instance().ErrorListPvd.Tasks.Clear();
 
-            var selectedAdlFiles = GetAdlFiles2(0);
+            var selectedAdlFiles = GetActiveDocOrAdlFiles(0);
             foreach (var singleAdlFile in selectedAdlFiles)
                 MkmkEngine.Mkmk(singleAdlFile, compOptions, CATSCMBase.Properties.Settings.Default.mkmkflag == (uint)CatSCM_Mkrtv_Mode.CSCM_Mkrtv_Environment);
 
@@ -409,11 +408,11 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
         /// Links each selected folder with no options and false as the flag, then runs MkRtv once
         /// afterwards when mkmkflag is the environment mode.
         /// </summary>
-        private void Exec_icmdMkLnkAll3(object sender, EventArgs e)
+        private void Exec_icmdMkLnkAllMod(object sender, EventArgs e)
         {
             CatwsViewTools.Instance().ErrorListPvd.Tasks.Clear();
 
-            var selectedAdlFiles = GetAdlFiles2(0);
+            var selectedAdlFiles = GetActiveDocOrAdlFiles(0);
 
             foreach (var singleAdlFile in selectedAdlFiles)
                 MkmkEngine.Mklnk(singleAdlFile, "", false);
@@ -452,12 +451,12 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
         }
 
         /// <summary>
-        /// GetAdlFiles2(1) yields the active document's full file path, not its folder, for the
-        /// per-file check below.
+        /// GetActiveDocOrAdlFiles(1) yields the active document's full file path, not its folder,
+        /// for the per-file check below.
         /// </summary>
         private void Exec_icmdCheckSource(object sender, EventArgs e)
         {
-            var selectedAdlFiles = GetAdlFiles2(1);
+            var selectedAdlFiles = GetActiveDocOrAdlFiles(1);
             CatwsViewTools.Instance().ErrorListPvd.Tasks.Clear();
 
             var mkmkver = CatToolServices.Instance.GetEnvValue("mkmkbuild");
@@ -605,8 +604,8 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
             // The object browser service is fetched from the workspace shell's own provider,
             // registered in Initialize under the IDEPackage GUID, not from the package container.
             var analyticsService = GetService(typeof(IAnalyticsService)) as IAnalyticsService;
-            var idePackage = GetService(typeof(IWorkspaceShell)) as IWorkspaceShell;
-            if (idePackage == null)
+            var workspaceShell = GetService(typeof(IWorkspaceShell)) as IWorkspaceShell;
+            if (workspaceShell == null)
             {
                 System.Windows.Forms.MessageBox.Show(string.Format("Cannot get {0} service.",
                     typeof(IWorkspaceShell)));
@@ -614,16 +613,16 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
             }
             // Without a current provider the command returns silently, with no message and no
             // analytics event.
-            if (idePackage.CurrentServiceProvider == null) return;
-            var service = idePackage.CurrentServiceProvider.GetService(typeof(QuavaNex.VisualStudio.IDE.Application.Shell.Services.IWorkspaceUIService));
-            var eidService = (QuavaNex.VisualStudio.IDE.Application.Shell.Services.IWorkspaceUIService)service;
-            if (eidService == null)
+            if (workspaceShell.CurrentServiceProvider == null) return;
+            var service = workspaceShell.CurrentServiceProvider.GetService(typeof(QuavaNex.VisualStudio.IDE.Application.Shell.Services.IWorkspaceUIService));
+            var workspaceUIService = (QuavaNex.VisualStudio.IDE.Application.Shell.Services.IWorkspaceUIService)service;
+            if (workspaceUIService == null)
             {
                 System.Windows.Forms.MessageBox.Show(string.Format("Cannot get {0} service.",
                     typeof(QuavaNex.VisualStudio.IDE.Application.Shell.Services.IWorkspaceUIService)));
                 return;
             }
-            eidService.ShowObjectBrowser();
+            workspaceUIService.ShowObjectBrowser();
             analyticsService?.SendEventAsync("usage.rdTools.ideExtension.VisualStudio.showObjectBrowserCompletedEvent");
         }
 
@@ -786,7 +785,7 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
         /// Type 0 selects folders and 1 selects files. The active document wins over the Solution
         /// Explorer selection, but only when Solution Explorer is not the active window.
         /// </summary>
-        private IEnumerable<string> GetAdlFiles2(int type)
+        private IEnumerable<string> GetActiveDocOrAdlFiles(int type)
         {
             IList<string> adlFiles = new List<string>();
             try
@@ -925,7 +924,7 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
                         /*Set new cache and local*/
                         var setCATEnv = Path.Combine(ExtensionPath, @"intel_a\code\bin\setcatenv.exe");
                         var parameters = " -d \"" + envDir + "\" -e FENDELORRichApps -cs ENOVIA_Studio -icon no -menu no";
-                        var process1Info = new ProcessStartInfo(setCATEnv, parameters)
+                        var processInfo = new ProcessStartInfo(setCATEnv, parameters)
                         {
                             WorkingDirectory = Path.Combine(ExtensionPath, @"intel_a\code\bin"),
                             UseShellExecute = false,
@@ -934,7 +933,7 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
                             CreateNoWindow = true
                         };
 
-                        var p = Process.Start(process1Info);
+                        var p = Process.Start(processInfo);
                         // Blocks until setcatenv exits. Its output is read, so it never fills the pipe.
                         if (p != null) { p.StandardOutput.ReadToEnd(); p.WaitForExit(); }
 
@@ -1089,7 +1088,7 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
             var newProdText = Path.Combine(envDir, @"code\productIC\RADE");
 
             var envFile = Path.Combine(envDir, "FENDELORRichApps.txt");
-            string setingText = "";
+            string settingText = "";
 
             if (File.Exists(envFile))
             {
@@ -1098,11 +1097,11 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
                 {
                     var trimLine = line.Trim();
                     if (trimLine.StartsWith("RADECATSettingPath=", StringComparison.Ordinal))
-                        setingText = trimLine.Substring("RADECATSettingPath=".Length).Trim();
+                        settingText = trimLine.Substring("RADECATSettingPath=".Length).Trim();
                 }
             }
 
-            if (setingText.Equals(newProdText))
+            if (settingText.Equals(newProdText))
                 return;
             var text = "\r\nRADECATSettingPath=" + newProdText + "\r\n";
             File.AppendAllText(envFile, text);
@@ -1195,13 +1194,13 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
             // instances running. The cookie is not kept, so the registration is never revoked.
             rct.RegisterPriorityCommandTarget(0, this, out uint cookieCommand);
 
-            if (!(container.GetService(typeof(EnvDTE.DTE)) is EnvDTE.DTE CSInstance))
+            if (!(container.GetService(typeof(EnvDTE.DTE)) is EnvDTE.DTE dte))
             {
                 Trace.WriteLine(string.Format(CultureInfo.CurrentUICulture, "Cannot get service: {0}.", typeof(DTE)));
                 return;
             }
 
-            if (!(container.GetService(typeof(SVsShell)) is IVsShell Shell))
+            if (!(container.GetService(typeof(SVsShell)) is IVsShell shell))
             {
                 Trace.WriteLine(string.Format(CultureInfo.CurrentUICulture, "Cannot get service: {0}.", typeof(IVsShell)));
                 return;
@@ -1209,8 +1208,8 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
 
             // A missing DTE or shell service returns from Initialize before any menu command or
             // workspace service is registered.
-            var idePackage = new WorkspaceShell(CSInstance, Shell);
-            container.AddService(typeof(IWorkspaceShell), idePackage, true);
+            var workspaceShell = new WorkspaceShell(dte, shell);
+            container.AddService(typeof(IWorkspaceShell), workspaceShell, true);
 
             var fileService = new QuavaNex.VisualStudio.Common.Foundation.Services.FileService();
             var messageService = new QuavaNex.VisualStudio.Common.Package.Services.MessageService();
@@ -1233,13 +1232,13 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
 
             serviceContainer.AddService(typeof(QuavaNex.VisualStudio.IDE.Application.Shell.Services.IWorkspaceUIService), wsUIService);
 
-            idePackage.AddServiceProvider(typeof(IDEPackage).GUID.ToString(), serviceContainer);
+            workspaceShell.AddServiceProvider(typeof(IDEPackage).GUID.ToString(), serviceContainer);
 
             _workspaceService = workspaceService;
 
             _wsUIService = wsUIService;
 
-            idePackage.LoadPackageExtensions();
+            workspaceShell.LoadPackageExtensions();
 
             try
             {
@@ -1327,11 +1326,11 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
                     mcs.AddCommand(menuItem);
 
                     menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIdList.CommandIdMkMkAllWs);
-                    menuItem = new MenuCommand(Exec_icmdMkMkAll2, menuCommandID);
+                    menuItem = new MenuCommand(Exec_icmdMkMkAllWs, menuCommandID);
                     mcs.AddCommand(menuItem);
 
                     menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIdList.CommandIdMkMkPanelWs);
-                    menuItem = new MenuCommand(Exec_icmdMkMkPanel2, menuCommandID);
+                    menuItem = new MenuCommand(Exec_icmdMkMkPanelWs, menuCommandID);
                     mcs.AddCommand(menuItem);
 
                     menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIdList.CommandIdMkLnkAllWs);
@@ -1347,15 +1346,15 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
                     mcs.AddCommand(menuItem);
 
                     menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIdList.CommandIdMkMkAllMod);
-                    menuItem = new MenuCommand(Exec_icmdMkMkAll3, menuCommandID);
+                    menuItem = new MenuCommand(Exec_icmdMkMkAllMod, menuCommandID);
                     mcs.AddCommand(menuItem);
 
                     menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIdList.CommandIdMkMkPanelMod);
-                    menuItem = new MenuCommand(Exec_icmdMkMkPanel3, menuCommandID);
+                    menuItem = new MenuCommand(Exec_icmdMkMkPanelMod, menuCommandID);
                     mcs.AddCommand(menuItem);
 
                     menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIdList.CommandIdMkLnkAllMod);
-                    menuItem = new MenuCommand(Exec_icmdMkLnkAll3, menuCommandID);
+                    menuItem = new MenuCommand(Exec_icmdMkLnkAllMod, menuCommandID);
                     mcs.AddCommand(menuItem);
 
                     menuCommandID = new CommandID(GuidList.GuidCatwsViewPkgCmdSet, (int)PkgCmdIdList.CommandIdCheckSource);
