@@ -365,9 +365,7 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
         /// </summary>
         private void Exec_icmdMkMkPanelWs(object sender, EventArgs e)
         {
-            string compOptions;
-            bool result = CATWSViewToolBarAdaptor.GetCompilationOptions(out compOptions);
-            if (!result)
+            if (!CATWSViewToolBarAdaptor.GetCompilationOptions(out string compOptions))
                 return;
 
             compOptions += " -a";
@@ -386,9 +384,7 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
         private void Exec_icmdMkMkPanelMod(object sender, EventArgs e)
         {
 
-            string compOptions;
-            bool result = CATWSViewToolBarAdaptor.GetCompilationOptions(out compOptions);
-            if (!result)
+            if (!CATWSViewToolBarAdaptor.GetCompilationOptions(out string compOptions))
                 return;
 
             CatwsViewTools.Instance().ErrorListPvd.Tasks.Clear();
@@ -585,8 +581,7 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
                 ErrorHandler.ThrowOnFailure(result);
             }
 
-            var search = CatNavig.CurrentEditorWord;
-            toolWindow.ViewModel.SearchText = search;
+            toolWindow.ViewModel.SearchText = CatNavig.CurrentEditorWord;
             toolWindow.ViewModel.Search();
 
             analyticsService?.SendEventAsync("usage.rdTools.ideExtension.VisualStudio.showHelpViewerCompletedEvent");
@@ -614,8 +609,7 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
             // Without a current provider the command returns silently, with no message and no
             // analytics event.
             if (workspaceShell.CurrentServiceProvider == null) return;
-            var service = workspaceShell.CurrentServiceProvider.GetService(typeof(QuavaNex.VisualStudio.IDE.Application.Shell.Services.IWorkspaceUIService));
-            var workspaceUIService = (QuavaNex.VisualStudio.IDE.Application.Shell.Services.IWorkspaceUIService)service;
+            var workspaceUIService = (QuavaNex.VisualStudio.IDE.Application.Shell.Services.IWorkspaceUIService)workspaceShell.CurrentServiceProvider.GetService(typeof(QuavaNex.VisualStudio.IDE.Application.Shell.Services.IWorkspaceUIService));
             if (workspaceUIService == null)
             {
                 System.Windows.Forms.MessageBox.Show(string.Format("Cannot get {0} service.",
@@ -836,7 +830,7 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
             {
                 CatLogManager.SendMail(ex, null);
             }
-            return ("");
+            return "";
         }
 
         /// <summary>
@@ -913,8 +907,7 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
                         var folder = Path.Combine(ExtensionPath, @"intel_a\reffiles\registry");
                         if (Directory.Exists(folder))
                         {
-                            var files = Directory.GetFiles(folder, "*.txt");
-                            foreach (var file in files)
+                            foreach (var file in Directory.GetFiles(folder, "*.txt"))
                             {
                                 // Strips the last extension, so "a.b.txt" becomes "a.b".
                                 var copy = file.Substring(0, file.LastIndexOf('.'));
@@ -1103,8 +1096,7 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
 
             if (settingText.Equals(newProdText))
                 return;
-            var text = "\r\nRADECATSettingPath=" + newProdText + "\r\n";
-            File.AppendAllText(envFile, text);
+            File.AppendAllText(envFile, "\r\nRADECATSettingPath=" + newProdText + "\r\n");
         }
 
         /// <summary>
@@ -1156,8 +1148,7 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
         {
             try
             {
-                ToolWindowPane window = FindToolWindow(typeof(DSWorkspaceToolWindow), 0, true);
-                var toolWindow = window as DSWorkspaceToolWindow;
+                var toolWindow = FindToolWindow(typeof(DSWorkspaceToolWindow), 0, true) as DSWorkspaceToolWindow;
 
                 // Frame is checked before the cast, so the later null check on windowFrame never
                 // succeeds.

@@ -69,26 +69,26 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
 
     private void _tbToolPath_GotKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
     {
-      if (sender is TextBox)
+      if (sender is TextBox textBox)
       {
         // A gray foreground marks the placeholder text. Only that text is cleared, so real values
         // keep their content on focus.
-        if (((TextBox)sender).Foreground == SystemColors.GrayTextBrush)
+        if (textBox.Foreground == SystemColors.GrayTextBrush)
         {
-          (((TextBox)sender)).Text = "";
-          (((TextBox)sender)).Foreground = SystemColors.WindowTextBrush;
+          textBox.Text = "";
+          textBox.Foreground = SystemColors.WindowTextBrush;
         }
       }
     }
     private void _tbToolPath_LostKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
     {
-      if (sender is TextBox)
+      if (sender is TextBox textBox)
       {
         // A blank or whitespace-only box turns back into a gray "Enter value" placeholder.
-        if (((TextBox)sender).Text.Trim().Equals(""))
+        if (textBox.Text.Trim().Equals(""))
         {
-          (((TextBox)sender)).Foreground = SystemColors.GrayTextBrush;
-          (((TextBox)sender)).Text = "Enter value";
+          textBox.Foreground = SystemColors.GrayTextBrush;
+          textBox.Text = "Enter value";
         }
       }
     }
@@ -220,33 +220,32 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
 
     private void _tbStart_LostKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
     {
-      if (sender is TextBox)
+      if (sender is TextBox textBox)
       {
-        if (((TextBox)sender).Text.Trim().Equals(""))
+        if (textBox.Text.Trim().Equals(""))
         {
-          (((TextBox)sender)).Foreground = SystemColors.GrayTextBrush;
-          (((TextBox)sender)).Text = "Executable associated to dll";
+          textBox.Foreground = SystemColors.GrayTextBrush;
+          textBox.Text = "Executable associated to dll";
         }
       }
     }
 
     private void InitializeMkrtvField()
     {
-      this._cBmkrtv.IsChecked = CATSCMBase.Properties.Settings.Default.mkmkflag == (uint)CatSCM_Mkrtv_Mode.CSCM_Mkrtv_Environment ? true : false;
+      this._cBmkrtv.IsChecked = CATSCMBase.Properties.Settings.Default.mkmkflag == (uint)CatSCM_Mkrtv_Mode.CSCM_Mkrtv_Environment;
     }
     private void _cBmkrtv_Checked(object sender, RoutedEventArgs e)
     {
       // A checked box maps to the environment mode. Unchecked or null maps to no environment.
-      CATSCMBase.Properties.Settings.Default.mkmkflag = this._cBmkrtv.IsChecked != null && (bool)this._cBmkrtv.IsChecked && this._cBmkrtv.IsChecked != null ? (uint)CatSCM_Mkrtv_Mode.CSCM_Mkrtv_Environment : (uint)CatSCM_Mkrtv_Mode.CSCM_Mkrtv_NoEnvironment;
+      CATSCMBase.Properties.Settings.Default.mkmkflag = this._cBmkrtv.IsChecked == true ? (uint)CatSCM_Mkrtv_Mode.CSCM_Mkrtv_Environment : (uint)CatSCM_Mkrtv_Mode.CSCM_Mkrtv_NoEnvironment;
       CATSCMBase.Properties.Settings.Default.Save();
     }
 
     private void _btnResetMruList_Click(object sender, RoutedEventArgs e)
     {
       XamlCleanMRUListDlg cleanMruDlg = new XamlCleanMRUListDlg(WsMRU.Instance.NonScmWsRU);
-      bool? dialogResult = cleanMruDlg.ShowDialog();
       // Entries are removed and the list saved only when the dialog returns true.
-      if (dialogResult.GetValueOrDefault() && dialogResult.HasValue)
+      if (cleanMruDlg.ShowDialog() == true)
       {
         foreach (var wsInfo in cleanMruDlg.ObjectToRemove)
         {
@@ -389,7 +388,7 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
     private void _cBmweb_Checked(object sender, RoutedEventArgs e)
     {
       // Same mapping as the build flag: checked gives environment mode, otherwise no environment.
-      CATSCMBase.Properties.Settings.Default.mkwebflag = this._cBmweb.IsChecked != null && (bool)this._cBmweb.IsChecked && this._cBmweb.IsChecked != null ? (uint)CatSCM_Mweb_Mode.CSCM_Mweb_Environment : (uint)CatSCM_Mweb_Mode.CSCM_Mweb_NoEnvironment;
+      CATSCMBase.Properties.Settings.Default.mkwebflag = this._cBmweb.IsChecked == true ? (uint)CatSCM_Mweb_Mode.CSCM_Mweb_Environment : (uint)CatSCM_Mweb_Mode.CSCM_Mweb_NoEnvironment;
       CATSCMBase.Properties.Settings.Default.Save();
     }
 

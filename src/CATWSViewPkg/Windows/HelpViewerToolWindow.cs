@@ -123,7 +123,7 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg.Windows
             }
 
             IVsWindowFrame f = (IVsWindowFrame)this.Frame;
-            f.SetProperty((int)__VSFPROPID.VSFPROPID_FrameMode, (object)(VSFRAMEMODE.VSFM_FloatOnly));
+            f.SetProperty((int)__VSFPROPID.VSFPROPID_FrameMode, VSFRAMEMODE.VSFM_FloatOnly);
         }
     }
 }
