@@ -69,7 +69,7 @@ namespace QuavaNex.VisualStudio.CATWSViewBase
         }
 
         /// <summary>Checks the whole folder in one call, as newer toolkits do.</summary>
-        public static void MkCheckSource2(string folder, string options)
+        public static void MkCheckSourceAll(string folder, string options)
         {
             Run("mkCheckSource", folder, options);
         }

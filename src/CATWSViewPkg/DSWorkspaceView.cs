@@ -464,7 +464,7 @@ namespace QuavaNex.VisualStudio.CATWSViewPkg
             if (((mkmkver.StartsWith("6") && (string.Compare(mkmkver, "621512344", StringComparison.Ordinal) > 0)) ||
                 (mkmkver.StartsWith("5") && (string.Compare(mkmkver, "502400000", StringComparison.Ordinal) > 0))))
             {
-                MkmkEngine.MkCheckSource2(CatToolServices.Instance.CurrentWorkspacePath, " -a ");
+                MkmkEngine.MkCheckSourceAll(CatToolServices.Instance.CurrentWorkspacePath, " -a ");
             }
             else
             {
